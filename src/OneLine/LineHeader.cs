@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace OneLine
+{
+    /// <summary>
+    /// None is the default value zero of this enum.
+    /// </summary>
+    public enum LineHeader
+    {
+        None,
+        Short
+    }
+}
