@@ -43,13 +43,17 @@ namespace Core
             // Both events always carry the same stage number, so old and new listeners see one
             // stage.
             Debug.Log($"[GameFlowManager] Stage started: #{_startingStage} \"{_startingStageName}\"");
+
+            // RunManager is kept across scenes, so a reloaded stage after a defeat starts a new run.
+            var run = Gameplay.Core.RunManager.Instance;
+            if (run != null && (!run.IsPlayerAlive() || run.CurrentDeck.Count == 0)) run.StartNewRun();
+            // The enemies registered themselves in their Start during the frame waited above.
+            Gameplay.Combat.TurnManager.Instance?.InitializeCombat();
         }
 
-        /// <summary>
-        /// Empty, so HandleDebugInput is never called from here and F1/F2 do nothing.
-        /// </summary>
         private void Update()
         {
+            HandleDebugInput();
         }
 
         /// <summary>

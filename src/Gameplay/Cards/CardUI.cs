@@ -215,7 +215,7 @@ namespace Gameplay.Cards
 
         private void ShowTargetPreviewIfNeeded()
         {
-            if (_data != null && _data.targetType == TargetType.Enemy)
+            if (_data != null && _data.targetType == TargetingType.Single)
             {
                 ShowTargetPreview();
             }
@@ -306,7 +306,7 @@ namespace Gameplay.Cards
         {
             EnemyEntity target = SelectTarget();
 
-            if (target == null && _data.targetType == TargetType.Enemy)
+            if (target == null && _data.targetType == TargetingType.Single)
             {
                 Debug.LogWarning("[CardUI] Нет доступных целей!");
                 return;
@@ -317,7 +317,7 @@ namespace Gameplay.Cards
 
         private EnemyEntity SelectTarget()
         {
-            if (_data.targetType != TargetType.Enemy) return null;
+            if (_data.targetType != TargetingType.Single) return null;
             return TargetSelector.FindWeakestEnemy();
         }
 
@@ -332,7 +332,7 @@ namespace Gameplay.Cards
 
         private void ShowTargetPreview()
         {
-            if (_data == null || _data.targetType != TargetType.Enemy) return;
+            if (_data == null || _data.targetType != TargetingType.Single) return;
             
             _previewTarget = TargetSelector.FindWeakestEnemy();
             

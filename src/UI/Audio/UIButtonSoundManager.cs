@@ -56,7 +56,7 @@ namespace UI.Audio
                     if (_config != null && _config.uiClickSound != null)
                         EventBus<PlaySFXEvent>.Raise(new PlaySFXEvent(
                             _config.uiClickSound,
-                            volumeMultiplier: _config.uiClickVolume
+                            volume: _config.uiClickVolume
                         ));
                 });
 
