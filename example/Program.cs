@@ -4,6 +4,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -13,8 +14,10 @@ namespace Example
     {
         private const string Help =
             "commands: wait SECONDS | key NAME | hold NAME | release NAME | mouse X Y | scroll DY | hover PATH | exit PATH |\n" +
-            "          click TARGET | scene NAME | look | quit   (PATH: Root/Child, a name, card:N for the Nth hand card,\n" +
-            "          trait:N for the Nth draft card; TARGET: a PATH or a UI Toolkit element name)";
+            "          click TARGET | scene NAME | call TYPE.METHOD [ARGS] | look | quit\n" +
+            "  PATH: Root/Child, a name, card:N for the Nth hand card, trait:N for the Nth draft card;\n" +
+            "  TARGET: a PATH or a UI Toolkit element name; call runs a method as the editor's inspector or context menu\n" +
+            "  does (on the scene's object of that type, or a static one; ARGS: numbers, words, x,y,z, asset names)";
 
         public static void Main()
         {
@@ -48,10 +51,11 @@ namespace Example
                 case "exit": Pointer(arg, Host.PointerExit); break;
                 case "click":
                     if (Scenes.Find(arg) is { } target) Pointer(arg, _ => Host.PointerClick(target));
-                    else if (Host.ClickElement(arg)) Host.Step();
+                    else if (!arg.Contains(':') && Host.ClickElement(arg)) Host.Step();
                     else Console.WriteLine($"nothing called '{arg}' to click");
                     break;
                 case "scene": SceneManager.LoadScene(arg); Host.Step(); break;
+                case "call": Call(words[1], words.Skip(2).ToArray()); Host.Step(); break;
                 case "look": Console.Write(Host.Look()); break;
                 case "quit": Application.Quit(); Host.Step(); break;
                 default: Console.WriteLine(Help); break;
@@ -64,6 +68,45 @@ namespace Example
             if (target == null) { Console.WriteLine($"no object '{path}'"); return; }
             send(target);
             Host.Step();
+        }
+
+        /// <summary>Invokes TYPE.METHOD on the live object of that type (inactive ones too), or a static method.</summary>
+        private static void Call(string target, string[] args)
+        {
+            int dot = target.LastIndexOf('.');
+            var type = typeof(Core.Bootstrapper).Assembly.GetTypes().FirstOrDefault(t => t.Name == target[..Math.Max(dot, 0)]);
+            var method = type?.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                .FirstOrDefault(m => m.Name == target[(dot + 1)..] && m.GetParameters().Count(p => !p.IsOptional) <= args.Length
+                                     && m.GetParameters().Length >= args.Length);
+            if (method == null) { Console.WriteLine($"no method '{target}' taking {args.Length} argument(s)"); return; }
+            object instance = method.IsStatic ? null
+                : UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+                    .FirstOrDefault(type.IsInstanceOfType);
+            if (!method.IsStatic && instance == null) { Console.WriteLine($"no {type.Name} in the scene"); return; }
+            var parameters = method.GetParameters();
+            var values = parameters.Select((p, i) => i < args.Length ? Argument(args[i], p.ParameterType)
+                : p.IsOptional ? p.DefaultValue : Array.CreateInstance(p.ParameterType.GetElementType(), 0)).ToArray();
+            try
+            {
+                var result = method.Invoke(instance, values);
+                if (method.ReturnType != typeof(void))
+                    Console.WriteLine("= " + (result is System.Collections.IEnumerable e and not string ? string.Join(", ", e.Cast<object>()) : result));
+            }
+            catch (TargetInvocationException e) { Host.LogException(e); }
+        }
+
+        private static object Argument(string text, Type type)
+        {
+            if (type == typeof(string)) return text;
+            if (type.IsEnum) return Enum.Parse(type, text, true);
+            if (type == typeof(Vector3) || type == typeof(Quaternion))
+            {
+                var v = text.Split(',').Select(Number).ToArray();
+                return type == typeof(Vector3) ? new Vector3(v[0], v[1], v[2]) : Quaternion.Euler(v[0], v[1], v[2]);
+            }
+            if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+                return Scenes.Assets.TryGetValue(text, out var asset) ? asset : Scenes.Find(text);
+            return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 
         private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
