@@ -75,9 +75,12 @@ namespace Example
         {
             int dot = target.LastIndexOf('.');
             var type = typeof(Core.Bootstrapper).Assembly.GetTypes().FirstOrDefault(t => t.Name == target[..Math.Max(dot, 0)]);
+            // The overload whose parameters read the words (a number before a string); a params array may stay empty.
             var method = type?.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                .FirstOrDefault(m => m.Name == target[(dot + 1)..] && m.GetParameters().Count(p => !p.IsOptional) <= args.Length
-                                     && m.GetParameters().Length >= args.Length);
+                .Where(m => m.Name == target[(dot + 1)..] && m.GetParameters().Length >= args.Length
+                            && m.GetParameters().Count(p => !p.IsOptional && !p.IsDefined(typeof(ParamArrayAttribute))) <= args.Length)
+                .OrderBy(m => m.GetParameters().Take(args.Length).Count(p => p.ParameterType == typeof(string)))
+                .FirstOrDefault(m => m.GetParameters().Take(args.Length).Select((p, i) => Reads(args[i], p.ParameterType)).All(ok => ok));
             if (method == null) { Console.WriteLine($"no method '{target}' taking {args.Length} argument(s)"); return; }
             object instance = method.IsStatic ? null
                 : UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Include, FindObjectsSortMode.None)
@@ -93,6 +96,12 @@ namespace Example
                     Console.WriteLine("= " + (result is System.Collections.IEnumerable e and not string ? string.Join(", ", e.Cast<object>()) : result));
             }
             catch (TargetInvocationException e) { Host.LogException(e); }
+        }
+
+        private static bool Reads(string text, Type type)
+        {
+            try { Argument(text, type); return true; }
+            catch (Exception e) when (e is FormatException or ArgumentException or OverflowException or IndexOutOfRangeException) { return false; }
         }
 
         private static object Argument(string text, Type type)

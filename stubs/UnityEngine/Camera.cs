@@ -1,8 +1,9 @@
 // Stand-in for Unity's Camera and Gizmos, not Unity's code. Nothing is rendered: a camera keeps its orthographic size
-// and takes its aspect from the stand-in's Screen; Gizmos draw nothing (there is no editor).
+// and takes its aspect from the stand-in's Screen; Gizmos draw nothing (there is no editor). The host's look shows where a
+// camera is and its orthographic size.
 namespace UnityEngine
 {
-    public sealed class Camera : Behaviour
+    public sealed class Camera : Behaviour, IHostView
     {
         [SerializeField] private float _orthographicSize = 5f;
 
@@ -11,6 +12,8 @@ namespace UnityEngine
 
         /// <summary>Width over height of the screen.</summary>
         public float aspect => (float)Screen.width / Screen.height;
+
+        string IHostView.HostView() => $"(camera at {transform.position}, size {_orthographicSize:0.00})";
     }
 
     public static class Gizmos

@@ -7,16 +7,28 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl
     {
-        internal bool Down;
-        private bool _lastDown, _pressedThisFrame, _releasedThisFrame;
-        public bool isPressed => Down;
+        private bool _down, _wentDown, _wentUp, _pressedThisFrame, _releasedThisFrame;
+
+        /// <summary>Set by the host; a release and a new press between two frames still count as a press.</summary>
+        internal bool Down
+        {
+            get => _down;
+            set
+            {
+                if (value && !_down) _wentDown = true;
+                if (!value && _down) _wentUp = true;
+                _down = value;
+            }
+        }
+
+        public bool isPressed => _down;
         public bool wasPressedThisFrame => _pressedThisFrame;
         public bool wasReleasedThisFrame => _releasedThisFrame;
         internal void Latch()
         {
-            _pressedThisFrame = Down && !_lastDown;
-            _releasedThisFrame = !Down && _lastDown;
-            _lastDown = Down;
+            _pressedThisFrame = _wentDown;
+            _releasedThisFrame = _wentUp;
+            _wentDown = _wentUp = false;
         }
     }
 
@@ -80,6 +92,14 @@ namespace UnityEngine.InputSystem
         public readonly Vector2Control position = new Vector2Control();
         public readonly Vector2Control scroll = new Vector2Control();
         public readonly ButtonControl leftButton = new ButtonControl();
+
+        /// <summary>The pointer starts at the middle of the screen, not at a corner (where edge scrolling would take it).</summary>
+        private Mouse()
+        {
+            position.x.Value = Screen.width / 2f;
+            position.y.Value = Screen.height / 2f;
+        }
+
         internal void Latch() => leftButton.Latch();
     }
 
