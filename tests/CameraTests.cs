@@ -13,8 +13,6 @@ namespace Tests
         private static Transform Rig => CameraManager.Instance.transform;
         private static Camera Cam => Rig.GetComponentInChildren<Camera>();
 
-        public CameraTests() => Host.MouseMove(960, 540);
-
         [Fact]
         public void KeysAndTheScreenEdgePanTheWheelZoomsAndAShakeSettlesBack()
         {

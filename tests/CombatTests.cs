@@ -143,6 +143,8 @@ namespace Tests
 
             Run("call TurnManager.EndPlayerTurn", "wait 3");
             Assert.Equal((State.PlayerTurn, 0), (Turn.CurrentState, ComboManager.Instance.CurrentComboLevel));
+            Fight.Play("adrenaline"); // a cost 0 card starts a new streak
+            Assert.Equal(1, ComboManager.Instance.CurrentComboLevel);
         }
 
         [Fact]

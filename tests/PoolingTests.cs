@@ -61,21 +61,24 @@ namespace Tests
         }
 
         [Fact]
-        public void AnEarlyDespawnCancelsTheTimerAndStrangersOrDestroyedOnesAreNotReused()
+        public void AnEarlyDespawnCancelsTheTimerAndDestroyedOnesOrStrangersAreNotReused()
         {
             StartFight();
             var vfx = Spawn(Prefab);
             Run("wait 0.5");
             PoolManager.Instance.Despawn(vfx);
+            Run("wait 0.5"); // its cancelled timer would have despawned it a second time here
             Assert.Same(vfx, Spawn(Prefab));
-            Run("wait 0.5"); // the first timer would have ended here
+            var second = Spawn(Prefab);
+            Assert.NotSame(vfx, second);
+            Run("wait 0.75"); // the respawn waits its full 0.8 s again
             Assert.True(vfx.activeSelf);
-            Run("wait 0.35");
-            Assert.False(vfx.activeSelf);
+            Run("wait 0.1");
+            Assert.False(vfx.activeSelf || second.activeSelf);
 
-            Object.Destroy(vfx);
+            Object.Destroy(second); // the latest one returned, on top of the pool
             Run("wait 0.01");
-            Assert.NotSame(vfx, Spawn(Prefab));
+            Assert.Same(vfx, Spawn(Prefab));
             Assert.Equal(2, NewInstances());
 
             var stranger = new GameObject("Stranger");

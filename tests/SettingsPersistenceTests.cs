@@ -36,21 +36,13 @@ namespace Tests
             PlayerPrefs.SetInt("GraphicsControl.Width", 1280);
             PlayerPrefs.SetInt("GraphicsControl.Height", 720);
             PlayerPrefs.SetInt("GraphicsControl.Quality", 0);
-            try
-            {
-                StartGame();
-                Run("wait 0.1");
-                Assert.Equal((1280, 720, 0), (Screen.width, Screen.height, QualitySettings.GetQualityLevel()));
+            StartGame();
+            Run("wait 0.1");
+            Assert.Equal((1280, 720, 0), (Screen.width, Screen.height, QualitySettings.GetQualityLevel()));
 
-                PlayerPrefs.SetInt("GraphicsControl.Width", 800);
-                Run("quit");
-                Assert.Equal(1280, PlayerPrefs.GetInt("GraphicsControl.Width"));
-            }
-            finally
-            {
-                Screen.SetResolution(1920, 1080, true);
-                QualitySettings.SetQualityLevel(2);
-            }
+            PlayerPrefs.SetInt("GraphicsControl.Width", 800);
+            Run("quit");
+            Assert.Equal(1280, PlayerPrefs.GetInt("GraphicsControl.Width"));
         }
     }
 }
