@@ -86,8 +86,9 @@ namespace Example
             var cardsJson = JsonNode.Parse(File.ReadAllText(Path.Combine(DataFolder, "Cards.json")));
             foreach (var node in cardsJson["cards"].AsArray())
             {
-                var card = Asset(ScriptableObject.CreateInstance<CardData>(), node.ToJsonString());
-                card.name = card.id;
+                var card = ScriptableObject.CreateInstance<CardData>();
+                JsonUtility.FromJsonOverwrite(node.ToJsonString(), card);
+                Asset(card, null, card.id);
                 card.cardArt = Asset(new Sprite(), null, card.id + "_art");
                 cards[card.id] = card;
             }
@@ -102,8 +103,9 @@ namespace Example
             _traits = new List<GeneTraitSO>();
             foreach (var node in JsonNode.Parse(File.ReadAllText(Path.Combine(DataFolder, "Traits.json")))["traits"].AsArray())
             {
-                var trait = Asset(ScriptableObject.CreateInstance<GeneTraitSO>(), node.ToJsonString());
-                trait.name = trait.Id;
+                var trait = ScriptableObject.CreateInstance<GeneTraitSO>();
+                JsonUtility.FromJsonOverwrite(node.ToJsonString(), trait);
+                Asset(trait, null, trait.Id);
                 trait.TraitIcon = Asset(new Sprite(), null, trait.Id + "_icon");
                 _traits.Add(trait);
             }

@@ -84,9 +84,11 @@ namespace Tests
         [Fact]
         public void DefeatShowsGameOverAndTheReloadedStageStartsANewRun()
         {
+            Random.InitState(10); // both enemies intend to attack
             StartFight();
-            Run("call TurnManager.DamagePlayer 150");
-            Assert.Equal((State.Defeat, 0), (Turn.CurrentState, RunState.CurrentHP));
+            Run("call RunManager.TakeDamage 99", "call TurnManager.EndPlayerTurn", "wait 3");
+            Assert.Equal((State.Defeat, 0), (Turn.CurrentState, RunState.CurrentHP)); // no new turn after the killing blow
+            Assert.Equal(1, Host.Log.Count(line => line.Contains("Ход игрока")));
             Assert.NotNull(Scenes.Find("GameOverPanel"));
             Assert.Equal(10, RunState.CurrentDeck.Count);
 

@@ -541,6 +541,7 @@ namespace Gameplay.Combat
             // the player's turn.
             ResetEnemyBlocks();
             await ExecuteEnemyActions();
+            if (CurrentState == TurnState.Defeat) return;
             await CompleteEnemyTurn();
         }
 
@@ -566,7 +567,7 @@ namespace Gameplay.Combat
                 // Each enemy's delay lets its action show before the next one acts.
                 await UniTask.Delay(EnemyActionDelayMs, cancellationToken: this.GetCancellationTokenOnDestroy());
 
-                // Stops at defeat, but CompleteEnemyTurn still runs and starts a new player turn.
+                // Stops at defeat; the enemy turn then ends without a new player turn.
                 if (CurrentState == TurnState.Defeat) return;
             }
         }
