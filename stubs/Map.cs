@@ -15,10 +15,6 @@ namespace Map
         public int layers = 8;
         public int minNodesPerLayer = 2;
         public int maxNodesPerLayer = 4;
-        // Distance between two layers
-        public float layerDistance = 3f;
-        // Distance between two nodes of a layer
-        public float nodeDistance = 2.5f;
         // Types drawn at random for the nodes before the boss layer
         public List<NodeType> randomNodes = new List<NodeType>
         {
@@ -31,16 +27,10 @@ namespace Map
     public class Node
     {
         public NodeType nodeType;
-        public int layer;
-        public int index;
-        public Vector2 position;
 
-        public Node(NodeType nodeType, int layer, int index, Vector2 position)
+        public Node(NodeType nodeType)
         {
             this.nodeType = nodeType;
-            this.layer = layer;
-            this.index = index;
-            this.position = position;
         }
     }
 
@@ -73,8 +63,7 @@ namespace Map
                     NodeType type = bossLayer
                         ? NodeType.Boss
                         : config.randomNodes[UnityEngine.Random.Range(0, config.randomNodes.Count)];
-                    var position = new Vector2((i - (count - 1) / 2f) * config.nodeDistance, layer * config.layerDistance);
-                    nodes.Add(new Node(type, layer, i, position));
+                    nodes.Add(new Node(type));
                 }
             }
 

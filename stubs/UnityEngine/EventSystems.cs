@@ -35,18 +35,11 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        /// <summary>Screen position of the pointer.</summary>
-        public Vector2 position { get; set; }
-        public InputButton button { get; set; } = InputButton.Left;
-        public int clickCount { get; set; }
-        /// <summary>The object the pointer entered (set by the host).</summary>
-        public GameObject pointerEnter { get; set; }
-        /// <summary>The object that receives the click (set by the host).</summary>
-        public GameObject pointerPress { get; set; }
+        public InputButton button { get; } = InputButton.Left;
     }
 
     public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerClick = 4 }
@@ -71,7 +64,6 @@ namespace UnityEngine.EventSystems
         public List<Entry> triggers
         {
             get => _delegates ??= new List<Entry>();
-            set => _delegates = value;
         }
 
         private void Execute(EventTriggerType id, BaseEventData eventData)

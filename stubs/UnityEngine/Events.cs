@@ -8,7 +8,6 @@ using System.Reflection;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     [Serializable]
@@ -41,7 +40,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
         protected void InvokePersistent(object arg)
         {
             foreach (var call in m_PersistentCalls.ToArray()) call.Invoke(arg);
@@ -65,14 +63,9 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        private readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) => _calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _calls.Remove(call);
-        public void RemoveAllListeners() => _calls.Clear();
         public void Invoke(T0 arg0)
         {
             InvokePersistent(arg0);
-            foreach (var call in _calls.ToArray()) call(arg0);
         }
     }
 }

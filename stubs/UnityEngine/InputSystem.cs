@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input System package (UnityEngine.InputSystem), not its code: the devices and controls the
-// scripts read. The host sets their state (Host.Press/Hold/Release/MouseMove/Scroll/MouseClick); each frame starts
+// scripts read. The host sets their state (Host.Press/Hold/Release/MouseMove/Scroll); each frame starts
 // by latching what was pressed or released since the last frame. There is no touchscreen.
 using System.Collections.Generic;
 
@@ -7,7 +7,7 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl
     {
-        private bool _down, _wentDown, _wentUp, _pressedThisFrame, _releasedThisFrame;
+        private bool _down, _wentDown, _pressedThisFrame;
 
         /// <summary>Set by the host; a release and a new press between two frames still count as a press.</summary>
         internal bool Down
@@ -16,19 +16,16 @@ namespace UnityEngine.InputSystem.Controls
             set
             {
                 if (value && !_down) _wentDown = true;
-                if (!value && _down) _wentUp = true;
                 _down = value;
             }
         }
 
         public bool isPressed => _down;
         public bool wasPressedThisFrame => _pressedThisFrame;
-        public bool wasReleasedThisFrame => _releasedThisFrame;
         internal void Latch()
         {
             _pressedThisFrame = _wentDown;
-            _releasedThisFrame = _wentUp;
-            _wentDown = _wentUp = false;
+            _wentDown = false;
         }
     }
 

@@ -6,18 +6,14 @@ using System;
 namespace UnityEngine
 {
     public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+    public enum ParticleSystemStopBehavior { StopEmitting = 1 }
 
     [Serializable]
     public struct Keyframe
     {
-        [SerializeField] private float _time;
         [SerializeField] private float _value;
 
-        public Keyframe(float time, float value) { _time = time; _value = value; }
-
-        public float time { get => _time; set => _time = value; }
-        public float value { get => _value; set => _value = value; }
+        public float value { get => _value; }
     }
 
     [Serializable]
@@ -25,10 +21,8 @@ namespace UnityEngine
     {
         [SerializeField] private Keyframe[] _keys;
 
-        public AnimationCurve(params Keyframe[] keys) => _keys = keys ?? new Keyframe[0];
-
         /// <summary>A copy of the keys, as in Unity; assign the array back to change them.</summary>
-        public Keyframe[] keys { get => (Keyframe[])(_keys ?? new Keyframe[0]).Clone(); set => _keys = value ?? new Keyframe[0]; }
+        public Keyframe[] keys { get => (Keyframe[])(_keys ?? new Keyframe[0]).Clone(); }
         public int length => _keys?.Length ?? 0;
 
         /// <summary>The highest key value (0 with no keys).</summary>
@@ -51,7 +45,6 @@ namespace UnityEngine
             [SerializeField] private float _curveMultiplier;
             [SerializeField] private AnimationCurve _curveMin;
             [SerializeField] private AnimationCurve _curveMax;
-            [SerializeField] private float _constantMin;
             [SerializeField] private float _constantMax;
 
             public MinMaxCurve(float constant) : this()
@@ -63,36 +56,20 @@ namespace UnityEngine
             public MinMaxCurve(float min, float max) : this()
             {
                 _mode = ParticleSystemCurveMode.TwoConstants;
-                _constantMin = min;
                 _constantMax = max;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve curve) : this()
-            {
-                _mode = ParticleSystemCurveMode.Curve;
-                _curveMultiplier = multiplier;
-                _curveMax = curve;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve min, AnimationCurve max) : this()
-            {
-                _mode = ParticleSystemCurveMode.TwoCurves;
-                _curveMultiplier = multiplier;
-                _curveMin = min;
-                _curveMax = max;
             }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
 
-            public ParticleSystemCurveMode mode { get => _mode; set => _mode = value; }
+            public ParticleSystemCurveMode mode { get => _mode; }
             /// <summary>The single constant; shares its storage with constantMax, as in Unity.</summary>
-            public float constant { get => _constantMax; set => _constantMax = value; }
-            public float constantMax { get => _constantMax; set => _constantMax = value; }
+            public float constant { get => _constantMax; }
+            public float constantMax { get => _constantMax; }
             /// <summary>The single curve; shares its storage with curveMax, as in Unity.</summary>
-            public AnimationCurve curve { get => _curveMax; set => _curveMax = value; }
-            public AnimationCurve curveMin { get => _curveMin; set => _curveMin = value; }
-            public AnimationCurve curveMax { get => _curveMax; set => _curveMax = value; }
-            public float curveMultiplier { get => _curveMultiplier; set => _curveMultiplier = value; }
+            public AnimationCurve curve { get => _curveMax; }
+            public AnimationCurve curveMin { get => _curveMin; }
+            public AnimationCurve curveMax { get => _curveMax; }
+            public float curveMultiplier { get => _curveMultiplier; }
 
             /// <summary>The largest value the curve can give (curves by their highest key).</summary>
             internal float Max => _mode switch

@@ -29,13 +29,6 @@ namespace UnityEngine.Pool
             _maxSize = maxSize;
         }
 
-        /// <summary>Objects made by the pool and not destroyed by it.</summary>
-        private int _countAll;
-
-        /// <summary>Objects given out and not released.</summary>
-        public int CountActive => _countAll - CountInactive;
-        public int CountInactive => _inactive.Count;
-
         /// <summary>Takes a released object, or creates one when none is waiting, then calls actionOnGet.</summary>
         public T Get()
         {
@@ -43,7 +36,6 @@ namespace UnityEngine.Pool
             if (_inactive.Count == 0)
             {
                 element = _createFunc();
-                _countAll++;
             }
             else
             {
@@ -66,7 +58,6 @@ namespace UnityEngine.Pool
             }
             else
             {
-                _countAll--;
                 _actionOnDestroy?.Invoke(element);
             }
         }

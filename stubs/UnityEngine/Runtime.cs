@@ -19,24 +19,17 @@ namespace UnityEngine
         public static float unscaledDeltaTime => Step;
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; internal set; }
     }
 
     public static class Debug
     {
         public static void Log(object message) => Host.Print(message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Host.Print("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Host.Print("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) =>
             Host.Print("Exception: " + exception.GetType().Name + ": " + exception.Message + Environment.NewLine + exception.StackTrace);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
     }
-
-    public enum RuntimePlatform { LinuxPlayer }
 
     public static class Application
     {
@@ -46,9 +39,6 @@ namespace UnityEngine
             get => _persistentDataPath ??= Path.Combine(Path.GetTempPath(), "GamePersistentData");
             internal set { _persistentDataPath = value; PlayerPrefs.Reload(); }
         }
-        public static bool isPlaying => Host.IsRunning;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
         public static void Quit() => Host.RequestQuit();
     }
 
@@ -74,16 +64,10 @@ namespace UnityEngine
 
         public static void SetFloat(string key, float value) => Set(key, JsonValue.Create(value));
         public static void SetInt(string key, int value) => Set(key, JsonValue.Create(value));
-        public static void SetString(string key, string value) => Set(key, JsonValue.Create(value));
         public static float GetFloat(string key, float defaultValue = 0f) =>
             Values.TryGetValue(key, out var v) && v is JsonValue j && j.TryGetValue(out double d) ? (float)d : defaultValue;
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out var v) && v is JsonValue j && j.TryGetValue(out double d) ? (int)d : defaultValue;
-        public static string GetString(string key, string defaultValue = "") =>
-            Values.TryGetValue(key, out var v) && v is JsonValue j && j.TryGetValue(out string s) ? s : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);
@@ -96,7 +80,6 @@ namespace UnityEngine
     /// <summary>Over the fields Unity serializes: public or [SerializeField], not static, readonly or [NonSerialized].</summary>
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) =>
             obj == null ? "" : Write(obj).ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint });
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
@@ -225,28 +208,22 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
         public static int GetQualityLevel() => _level;
         public static void SetQualityLevel(int index) => _level = Mathf.Clamp(index, 0, names.Length - 1);
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => SetQualityLevel(index);
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         internal int Handle;
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded => Handle != 0 && Host.IsSceneLoaded(Handle);
-        public bool IsValid() => Handle != 0;
-        public int handle => Handle;
     }
 
     public static class SceneManager
     {
         public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static int sceneCountInBuildSettings => Host.SceneCountInBuild;
 
         /// <summary>Takes effect at the end of the frame, as in Unity.</summary>
         public static void LoadScene(string sceneName) => Host.RequestLoad(sceneName, -1);

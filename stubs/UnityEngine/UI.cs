@@ -35,17 +35,15 @@ namespace UnityEngine.UI
         public Color normalColor;
     }
 
-    /// <summary>Base of the interactive controls: interactable (also subject to parent CanvasGroups) and colours.</summary>
+    /// <summary>Base of the interactive controls: interactable (subject to parent CanvasGroups) and colours.</summary>
     public class Selectable : MonoBehaviour
     {
-        [SerializeField] private bool _interactable = true;
         [SerializeField] private ColorBlock _colors = new ColorBlock { normalColor = Color.white };
 
-        public bool interactable { get => _interactable; set => _interactable = value; }
         public ColorBlock colors { get => _colors; set => _colors = value; }
 
-        /// <summary>Interactable, and no CanvasGroup above forbids interaction.</summary>
-        public virtual bool IsInteractable() => _interactable && CanvasGroup.AllowsInteraction(transform);
+        /// <summary>Interactable when no CanvasGroup above forbids interaction.</summary>
+        public virtual bool IsInteractable() => CanvasGroup.AllowsInteraction(transform);
     }
 
     public class Button : Selectable, IPointerClickHandler, IHostView
@@ -55,7 +53,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private ButtonClickedEvent _onClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick { get => _onClick; set => _onClick = value; }
+        public ButtonClickedEvent onClick { get => _onClick; }
 
         /// <summary>A left click on an active, enabled, interactable button invokes onClick.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -81,19 +79,17 @@ namespace UnityEngine
 {
     /// <summary>
     /// Fades and locks a whole subtree: alpha multiplies down the hierarchy, interactable=false and blocksRaycasts=false
-    /// hold for every child, until a group with ignoreParentGroups.
+    /// hold for every child.
     /// </summary>
     public sealed class CanvasGroup : Behaviour, IHostView
     {
         [SerializeField] private float _alpha = 1f;
         [SerializeField] private bool _interactable = true;
         [SerializeField] private bool _blocksRaycasts = true;
-        [SerializeField] private bool _ignoreParentGroups;
 
         public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
         public bool interactable { get => _interactable; set => _interactable = value; }
         public bool blocksRaycasts { get => _blocksRaycasts; set => _blocksRaycasts = value; }
-        public bool ignoreParentGroups { get => _ignoreParentGroups; set => _ignoreParentGroups = value; }
 
         string IHostView.HostView()
         {
@@ -103,7 +99,7 @@ namespace UnityEngine
             return line + ")";
         }
 
-        /// <summary>Product of the enabled groups' alphas from t up to the first group that ignores its parents.</summary>
+        /// <summary>Product of the enabled groups' alphas from t up.</summary>
         internal static float EffectiveAlpha(Transform t)
         {
             float alpha = 1f;
@@ -118,15 +114,7 @@ namespace UnityEngine
             return allowed;
         }
 
-        /// <summary>For the host: false when a group above turns off blocksRaycasts, so the pointer passes through.</summary>
-        internal static bool AllowsRaycasts(GameObject go)
-        {
-            bool allowed = true;
-            Walk(go.transform, g => allowed = g._blocksRaycasts);
-            return allowed;
-        }
-
-        /// <summary>Visits the enabled groups from t upwards while visit returns true; stops after ignoreParentGroups.</summary>
+        /// <summary>Visits the enabled groups from t upwards while visit returns true.</summary>
         private static void Walk(Transform t, Func<CanvasGroup, bool> visit)
         {
             for (; t != null; t = t.parent)
@@ -134,7 +122,7 @@ namespace UnityEngine
                 foreach (var group in t.GetComponents<CanvasGroup>())
                 {
                     if (group == null || !group.enabled) continue;
-                    if (!visit(group) || group._ignoreParentGroups) return;
+                    if (!visit(group)) return;
                 }
             }
         }

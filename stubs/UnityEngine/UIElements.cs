@@ -30,7 +30,6 @@ namespace UnityEngine.UIElements
         public bool Equals(StyleEnum<T> other) => EqualityComparer<T>.Default.Equals(value, other.value);
         public override bool Equals(object obj) => obj is StyleEnum<T> other && Equals(other);
         public override int GetHashCode() => value.GetHashCode();
-        public override string ToString() => value.ToString();
     }
 
     public interface IStyle
@@ -89,14 +88,13 @@ namespace UnityEngine.UIElements
         public bool visible { get; set; } = true;
         public PickingMode pickingMode { get; set; } = PickingMode.Position;
         public bool focusable { get; set; }
-        public bool enabledSelf { get; private set; } = true;
+        public bool enabledSelf { get; } = true;
         public virtual VisualElement contentContainer => this;
         public int childCount => contentContainer._children.Count;
 
         /// <summary>No layout engine here: every element has an empty rectangle.</summary>
         public Rect worldBound => new Rect(0f, 0f, 0f, 0f);
 
-        public void SetEnabled(bool value) => enabledSelf = value;
         public IEnumerable<VisualElement> Children() => contentContainer._children;
         public void AddToClassList(string className) => _classes.Add(className);
         public bool ClassListContains(string cls) => _classes.Contains(cls);
@@ -200,7 +198,6 @@ namespace UnityEngine.UIElements
         /// <summary>Like Unity's Clickable: a press that reached the button, then its release, fires clicked.</summary>
         public Button()
         {
-            focusable = true;
             RegisterCallback<PointerDownEvent>(evt => _pressed = true);
             RegisterCallback<PointerUpEvent>(evt =>
             {
@@ -323,7 +320,6 @@ namespace UnityEngine.UIElements
                             element.AddToClassList(cls);
                         break;
                     case "picking-mode": element.pickingMode = Enum.Parse<PickingMode>(attr.Value, true); break;
-                    case "focusable": element.focusable = bool.Parse(attr.Value); break;
                     case "style": ApplyInlineStyle(element, attr.Value); break;
                 }
             }
@@ -404,7 +400,6 @@ namespace UnityEngine.UIElements
         public float sortingOrder
         {
             get => _sortingOrder;
-            set => _sortingOrder = value;
         }
 
         public VisualElement rootVisualElement => _rootVisualElement;

@@ -17,14 +17,13 @@ namespace UnityEngine.Video
 
     /// <summary>
     /// Plays its clip from the start; when the time reaches the clip's length it stops and raises loopPointReached.
-    /// Enabling it with playOnAwake plays it; disabling it stops it.
+    /// Enabling it plays it; disabling it stops it.
     /// </summary>
     public sealed class VideoPlayer : Behaviour, IHostView
     {
         public delegate void EventHandler(VideoPlayer source);
 
         [SerializeField] private VideoClip _clip;
-        [SerializeField] private bool _playOnAwake = true;
 
         private bool _playing;
         private double _time;
@@ -32,9 +31,7 @@ namespace UnityEngine.Video
         public event EventHandler loopPointReached;
 
         public VideoClip clip { get => _clip; set => _clip = value; }
-        public bool playOnAwake { get => _playOnAwake; set => _playOnAwake = value; }
         public bool isPlaying => _playing && isActiveAndEnabled;
-        public double length => _clip != null ? _clip.length : 0.0;
 
         public void Play()
         {
@@ -51,7 +48,7 @@ namespace UnityEngine.Video
 
         private void OnEnable()
         {
-            if (_playOnAwake) Play();
+            Play();
         }
 
         private void OnDisable() => Stop();
