@@ -104,7 +104,7 @@ namespace UnityEngine
                 chain.Insert(0, t);
             foreach (var t in chain)
                 foreach (var f in t.GetFields(flags))
-                    if (!f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)
                         && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType))
                         yield return f;
             if (type.IsSubclassOf(typeof(Behaviour)))
