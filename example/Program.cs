@@ -77,7 +77,7 @@ namespace Example
             var type = typeof(Core.Bootstrapper).Assembly.GetTypes().FirstOrDefault(t => t.Name == target[..Math.Max(dot, 0)]);
             // The overload whose parameters read the words (a number before a string); a params array may stay empty.
             var method = type?.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(m => m.Name == target[(dot + 1)..] && m.GetParameters().Length >= args.Length
+                .Where(m => m.Name == target[(dot + 1)..] && !m.ContainsGenericParameters && m.GetParameters().Length >= args.Length
                             && m.GetParameters().Count(p => !p.IsOptional && !p.IsDefined(typeof(ParamArrayAttribute))) <= args.Length)
                 .OrderBy(m => m.GetParameters().Take(args.Length).Count(p => p.ParameterType == typeof(string)))
                 .FirstOrDefault(m => m.GetParameters().Take(args.Length).Select((p, i) => Reads(args[i], p.ParameterType)).All(ok => ok));
@@ -86,16 +86,15 @@ namespace Example
                 : UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Include, FindObjectsSortMode.None)
                     .FirstOrDefault(type.IsInstanceOfType);
             if (!method.IsStatic && instance == null) { Console.WriteLine($"no {type.Name} in the scene"); return; }
-            var parameters = method.GetParameters();
-            var values = parameters.Select((p, i) => i < args.Length ? Argument(args[i], p.ParameterType)
-                : p.IsOptional ? p.DefaultValue : Array.CreateInstance(p.ParameterType.GetElementType(), 0)).ToArray();
             try
             {
+                var values = method.GetParameters().Select((p, i) => i < args.Length ? Argument(args[i], p.ParameterType)
+                    : p.IsOptional ? p.DefaultValue : Array.CreateInstance(p.ParameterType.GetElementType(), 0)).ToArray();
                 var result = method.Invoke(instance, values);
                 if (method.ReturnType != typeof(void))
                     Console.WriteLine("= " + (result is System.Collections.IEnumerable e and not string ? string.Join(", ", e.Cast<object>()) : result));
             }
-            catch (TargetInvocationException e) { Host.LogException(e); }
+            catch (Exception e) { Host.LogException(e); }
         }
 
         private static bool Reads(string text, Type type)
@@ -114,7 +113,11 @@ namespace Example
                 return type == typeof(Vector3) ? new Vector3(v[0], v[1], v[2]) : Quaternion.Euler(v[0], v[1], v[2]);
             }
             if (typeof(UnityEngine.Object).IsAssignableFrom(type))
-                return Scenes.Assets.TryGetValue(text, out var asset) ? asset : Scenes.Find(text);
+            {
+                // A named object may be inactive, as an inspector reference can be; a component argument is its component.
+                var found = Scenes.Assets.TryGetValue(text, out var asset) ? asset : Scenes.Find(text) ?? Host.Find(text);
+                return found is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : found;
+            }
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
 

@@ -51,6 +51,8 @@ namespace Example
         private static List<GeneTraitSO> _traits;
         private static GameConfig _config;
         private static AudioMixer _mixer;
+        private static CardUI _cardPrefab;
+        private static TraitCardUI _traitCardPrefab;
 
         public static void Register()
         {
@@ -117,6 +119,9 @@ namespace Example
             _config.defeatSound = Clip("defeat", 2f);
             _config.mainMenuMusic = Clip("main_menu_music", 60f);
             _mixer = Asset(new AudioMixer(), null, "MainMixer");
+            _cardPrefab = CardPrefab();
+            _traitCardPrefab = TraitCardPrefab();
+            Assets["ImpactVFX"] = ImpactPrefab();
         }
 
         private static T Asset<T>(T asset, string json, string name = null) where T : Object
@@ -203,7 +208,7 @@ namespace Example
         private static void Game()
         {
             new GameObject("GameFlowManager").AddComponent<GameFlowManager>();
-            new GameObject("DeckManager").AddComponent<DeckManager>();
+            Set(new GameObject("DeckManager").AddComponent<DeckManager>(), ("_debugStartingDeck", new List<CardData>(_startingDeck)));
             Set(new GameObject("TurnManager").AddComponent<TurnManager>(), ("_rewardPool", _rewardPool));
             new GameObject("ComboManager").AddComponent<ComboManager>();
 
@@ -231,12 +236,15 @@ namespace Example
             ButtonObject(pause, "MenuButton", "Menu", settingsController, nameof(GameSettingsController.ReturnToMainMenu));
 
             var hand = Child(canvas, "Hand");
-            Set(hand.AddComponent<HandUIController>(), ("_cardPrefab", CardPrefab()),
+            Set(hand.AddComponent<HandUIController>(), ("_cardPrefab", _cardPrefab),
                 ("_handContainer", (RectTransform)Child(hand, "HandContainer").transform));
 
             var draft = Child(canvas, "DraftPanel");
-            Set(draft.AddComponent<GenomeDraftPanel>(), ("_cardPrefab", TraitCardPrefab()),
+            Set(draft.AddComponent<GenomeDraftPanel>(), ("_cardPrefab", _traitCardPrefab),
                 ("_cardsContainer", Child(draft, "DraftCards").transform), ("_mainCanvasGroup", draft.AddComponent<CanvasGroup>()));
+            // The trait cards are made when the draft opens: the pointer entering the panel wires their click sound.
+            var draftSound = Set(draft.AddComponent<UIButtonSoundManager>(), ("_config", _config));
+            Trigger(draft, EventTriggerType.PointerEnter, draftSound, nameof(UIButtonSoundManager.RefreshButtons));
 
             var hover = Child(canvas, "HoverHint");
             var image = hover.AddComponent<Image>();
@@ -245,8 +253,6 @@ namespace Example
             Text(hover, "Label", "Hover me");
             Trigger(hover, EventTriggerType.PointerEnter, effect, nameof(UIHoverEffect.SetHoverState));
             Trigger(hover, EventTriggerType.PointerExit, effect, nameof(UIHoverEffect.SetNormalState));
-
-            Assets["ImpactVFX"] = ImpactPrefab();
         }
 
         private static void FreeloaderDemo()

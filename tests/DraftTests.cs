@@ -29,7 +29,7 @@ namespace Tests
             string name = Fight.Text("trait:2", "Name");
             var trait = Resources.FindObjectsOfTypeAll<GeneTraitSO>()
                 .Single(t => LocalizationManager.Instance.GetTranslation(t.DisplayNameKey) == name);
-            Run("click trait:2", "wait 0.5");
+            Run("click trait:2", "click trait:1", "wait 0.5"); // a click during the fade-out chooses nothing
             Assert.Equal((0f, false), (panel.alpha, panel.interactable));
             Assert.Null(Scenes.Find("trait:1"));
             Assert.False(UnifiedUIController.IsGameplayBlocked);

@@ -70,6 +70,7 @@ namespace Tests
             Run("click card:1", "wait 0.1"); // cost 0: the combo steps to x1.25
             Assert.Equal("<color=#FFFF00>8</color>", Fight.Text("card:3", "Visuals/Value")); // Strike: 6 x 1.25
             Assert.Equal("Deal <color=#FFFF00>8</color> damage to the weakest enemy.", Fight.Text("card:3", "Visuals/Description"));
+            Assert.Equal("Gain <color=#FFFF00>5</color> Block.", Fight.Text("card:2", "Visuals/Description")); // only Damage uses the combo
 
             Run("call UnifiedUIController.OpenSettings", "click RussianButton");
             Assert.Equal("Удар", Fight.Text("card:3", "Visuals/Name"));

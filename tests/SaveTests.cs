@@ -34,6 +34,8 @@ namespace Tests
             SaveManager.Instance.DeleteSave();
             Assert.Empty(SaveManager.Instance.GetAllSavedKeys());
             Assert.Equal(0, GameplayHelper.GetCoins());
+            Run("wait 301"); // the auto-save writes the new, empty data
+            Assert.Contains("\"Coins\": 0", File.ReadAllText(SaveFile("game_data")));
         }
 
         [Fact]

@@ -85,12 +85,12 @@ namespace UI
             _fadeTween?.Kill();
             if (_mainCanvasGroup != null)
             {
-                // Clicks and the gameplay lock are released only after the fade-out ends, so a
-                // second card cannot be chosen mid-fade.
+                // Clicks stop at once, so a second card cannot be chosen mid-fade; the gameplay
+                // lock is released only after the fade-out ends.
+                _mainCanvasGroup.blocksRaycasts = false;
+                _mainCanvasGroup.interactable = false;
                 _fadeTween = _mainCanvasGroup.DOFade(0f, 0.3f).OnComplete(() => 
                 {
-                    _mainCanvasGroup.blocksRaycasts = false;
-                    _mainCanvasGroup.interactable = false;
                     UnifiedUIController.Instance?.SetGameplayLock(false);
                     ClearCards();
                 });

@@ -110,6 +110,10 @@ namespace UnityEngine
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (req.m_Type0 != null && GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
+            // Unity gives a serialized List or array that nothing set an empty value, never null.
+            foreach (var f in JsonUtility.SerializedFields(type).Where(f => f.GetValue(c) == null
+                         && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))))
+                f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
             c.Attach(this);
             Components.Add(c);
             Host.ComponentAdded(c);

@@ -46,14 +46,8 @@ namespace Core.Data
             Instance = this;
             DontDestroyOnLoad(gameObject);
 
-            // Loading before registering hands the auto-saver the loaded object rather than a null
-            // Data.
+            // Load hands the auto-saver the loaded object rather than a null Data.
             Load();
-
-            if (_enableAutoSave)
-            {
-                RegisterAutoSave();
-            }
         }
 
         private void OnApplicationQuit()
@@ -113,6 +107,12 @@ namespace Core.Data
                 Debug.LogWarning($"SaveManager: Failed to load, using defaults. {e.Message}");
                 Data = new GameData();
             }
+
+            // The auto-saver is handed each new Data object, so it never writes back a replaced one.
+            if (_enableAutoSave)
+            {
+                RegisterAutoSave();
+            }
         }
 
         /// <summary>
@@ -147,6 +147,10 @@ namespace Core.Data
                 DataManager.Delete(GAMEPLAY_KEY);
                 // Data is reset only after both deletes return without throwing.
                 Data = new GameData();
+                if (_enableAutoSave)
+                {
+                    RegisterAutoSave();
+                }
             }
             catch (Exception e)
             {

@@ -141,7 +141,8 @@ namespace Gameplay.Cards
         {
             if (_data == null) return;
 
-            float multiplier = ComboManager.Instance != null ? ComboManager.Instance.CurrentMultiplier : 1f;
+            // Only Damage uses the combo, as in TurnManager; every other effect shows its baseValue.
+            float multiplier = ComboManager.Instance != null && _data.effect == EffectType.Damage ? ComboManager.Instance.CurrentMultiplier : 1f;
             // Same rounding as CalculateCardDamage, so the shown value matches the kill preview;
             // e.g. base 7 with multiplier 1.5 gives 10.5, which RoundToInt rounds to the even 10.
             int previewValue = Mathf.RoundToInt(_data.baseValue * multiplier);
