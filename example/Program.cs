@@ -29,7 +29,8 @@ namespace Example
             {
                 if (line.Trim().Length == 0) continue;
                 Console.WriteLine("> " + line.Trim());
-                Run(line);
+                try { Run(line); }
+                catch (Exception e) { Host.LogException(e); } // a mistyped command is reported; the loop goes on
             }
             if (Host.IsRunning) { Application.Quit(); Host.Step(); }
         }
@@ -100,7 +101,7 @@ namespace Example
         private static bool Reads(string text, Type type)
         {
             try { Argument(text, type); return true; }
-            catch (Exception e) when (e is FormatException or ArgumentException or OverflowException or IndexOutOfRangeException) { return false; }
+            catch (Exception) { return false; }
         }
 
         private static object Argument(string text, Type type)
