@@ -87,15 +87,12 @@ namespace Example
                 : UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Include, FindObjectsSortMode.None)
                     .FirstOrDefault(type.IsInstanceOfType);
             if (!method.IsStatic && instance == null) { Console.WriteLine($"no {type.Name} in the scene"); return; }
-            try
-            {
-                var values = method.GetParameters().Select((p, i) => i < args.Length ? Argument(args[i], p.ParameterType)
-                    : p.IsOptional ? p.DefaultValue : Array.CreateInstance(p.ParameterType.GetElementType(), 0)).ToArray();
-                var result = method.Invoke(instance, values);
-                if (method.ReturnType != typeof(void))
-                    Console.WriteLine("= " + (result is System.Collections.IEnumerable e and not string ? string.Join(", ", e.Cast<object>()) : result));
-            }
-            catch (Exception e) { Host.LogException(e); }
+            // A failure here is reported by Main's loop, as any failing command is.
+            var values = method.GetParameters().Select((p, i) => i < args.Length ? Argument(args[i], p.ParameterType)
+                : p.IsOptional ? p.DefaultValue : Array.CreateInstance(p.ParameterType.GetElementType(), 0)).ToArray();
+            var result = method.Invoke(instance, values);
+            if (method.ReturnType != typeof(void))
+                Console.WriteLine("= " + (result is System.Collections.IEnumerable e and not string ? string.Join(", ", e.Cast<object>()) : result));
         }
 
         private static bool Reads(string text, Type type)
