@@ -26,8 +26,8 @@ namespace Tests
             Assert.Single(Playing("test_music"));
             var sfx = Assert.Single(Playing("test_sfx"));
             Assert.Equal("SFX", sfx.outputAudioMixerGroup.name);
-            Run("wait 0.6");
-            Assert.False(sfx.gameObject.activeSelf); // back in the pool once the clip is over
+            Run("wait 0.7");
+            Assert.False(sfx.gameObject.activeSelf); // back in the pool once the clip is over (0.5 s at pitch 0.8 to 1.2)
 
             Run("click PlayButton", "wait 2", "click PauseButton", "click ResumeButton");
             Assert.Equal(2, Playing("ui_click").Length);
@@ -83,6 +83,11 @@ namespace Tests
             Assert.Equal((Vector3.zero, null), (sfx.transform.localPosition, sfx.outputAudioMixerGroup));
             Run("key s", "key s");
             Assert.Equal(2, Sources("SFX AudioSource").Length); // the pooled source is used again
+
+            Run("wait 0.7");
+            EventBus<PlaySFXEvent>.Raise(new PlaySFXEvent(clip, null, 1f, 0.5f));
+            Run("wait 0.6");
+            Assert.Single(Playing("test_sfx")); // at half pitch the clip lasts 1 s and is not cut off
         }
 
         [Fact]

@@ -36,6 +36,10 @@ namespace Tests
 
             SaveManager.Instance.Load(); // what is on disk
             Assert.Equal(new[] { trait.Id }, SaveManager.Instance.Data.ActiveTraitIds);
+
+            EventBus<CombatEndedEvent>.Raise(new CombatEndedEvent(true, null));
+            Run("wait 1", "scene Game", "wait 1.5"); // leaving a shown draft releases its lock
+            Assert.False(UnifiedUIController.IsGameplayBlocked);
         }
 
         [Fact]

@@ -20,6 +20,9 @@ namespace Tests
                 "call GameplayHelper.UnlockAchievement first", "call GameplayHelper.UpdateHighScore 300");
             Assert.Contains("\"Coins\": 50", File.ReadAllText(SaveFile("gameplay_progress")));
             Assert.False(SaveManager.Instance.HasSaveData());
+            Host.Reset();
+            StartGame(); // ended without a full save: the quick save is read back
+            Assert.Equal(50, GameplayHelper.GetCoins());
 
             Run("quit");
             Assert.Equal(new[] { "game_data", "gameplay_progress" }, SaveManager.Instance.GetAllSavedKeys());
@@ -27,7 +30,7 @@ namespace Tests
             StartGame();
             Assert.True(SaveManager.Instance.HasSaveData());
             Assert.Equal((50, 2, true, 300), (GameplayHelper.GetCoins(), GameplayHelper.GetCurrentLevel(),
-                GameplayHelper.IsLevelUnlocked(2), GameplayHelper.GetHighScore()));
+                GameplayHelper.IsLevelUnlocked(1), GameplayHelper.GetHighScore())); // level 2 sits in slot 1
             Assert.True(GameplayHelper.IsItemUnlocked("sword") && GameplayHelper.HasAchievement("first"));
             Assert.Contains("\"Coins\": 50", SaveManager.Instance.ExportToJson());
 
@@ -51,9 +54,9 @@ namespace Tests
 
             GameplayHelper.SetCurrentLevel(0);
             Assert.Equal(1, GameplayHelper.GetCurrentLevel());
-            GameplayHelper.SetCurrentLevel(9);
-            GameplayHelper.CompleteLevel(); // level 10 has no slot: it advances, nothing unlocks, nothing throws
-            Assert.Equal(10, GameplayHelper.GetCurrentLevel());
+            GameplayHelper.SetCurrentLevel(10);
+            GameplayHelper.CompleteLevel(); // level 11 has no slot: it advances, nothing unlocks, nothing throws
+            Assert.Equal(11, GameplayHelper.GetCurrentLevel());
             Assert.False(GameplayHelper.IsLevelUnlocked(10) || GameplayHelper.IsLevelUnlocked(-1) || GameplayHelper.IsLevelUnlocked(9));
             GameplayHelper.UnlockLevel(12);
 

@@ -19,7 +19,7 @@ namespace Tests
             StartAtMenu();
             Run("click SettingsButton");
             Assert.True(Logged("[UIClickDebugger] <color=green>CLICK</color> on: MainMenu-container/MainMenuPanel/ButtonContainer/SettingsButton"));
-            Assert.False(Logged("PointerDown on:"));
+            Assert.True(Logged("[UIClickDebugger] PointerDown on: MainMenu-container/MainMenuPanel/ButtonContainer/SettingsButton"));
 
             Run("call UIClickDebugger.CheckAllUIDocuments");
             Assert.True(Logged("[VISIBLE] MainMenu"));

@@ -32,12 +32,13 @@ namespace UI
 
         /// <summary>
         /// Disabling kills the fade and destroys cards at once, so a pending fade-out callback
-        /// never runs; the gameplay lock it would have released is not released here.
+        /// never runs; the gameplay lock it would have released is released here while cards are shown.
         /// </summary>
         private void OnDisable()
         {
             _draftBinding?.Unbind();
             _fadeTween?.Kill();
+            if (_spawnedCards.Count > 0) UnifiedUIController.Instance?.SetGameplayLock(false);
             ClearCards();
         }
 

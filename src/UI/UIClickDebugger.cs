@@ -79,7 +79,7 @@ namespace UI
         /// </summary>
         private void OnPointerDown(PointerDownEvent evt)
         {
-            if (!_enableLogging || !_logAllPointerEvents)
+            if (!_enableLogging)
                 return;
 
             var target = evt.target as VisualElement;

@@ -324,7 +324,7 @@ namespace UnityEngine
     // RequireComponent and RuntimeInitializeOnLoadMethod.
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     public class PropertyAttribute : Attribute { }
-    public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     public sealed class RangeAttribute : PropertyAttribute
     {

@@ -297,10 +297,10 @@ namespace Core.Audio
 
                 try
                 {
-                    // The wait uses the clip length at normal pitch in unscaled time, so a pitch
-                    // other than 1 makes the release come later or earlier than the audible end.
+                    // The wait is the clip length at the source's pitch in unscaled time, so a slowed
+                    // sound is not cut off before its audible end.
                     await UniTask.Delay(
-                        System.TimeSpan.FromSeconds(evt.Clip.length),
+                        System.TimeSpan.FromSeconds(evt.Clip.length / Mathf.Abs(source.pitch)),
                         DelayType.UnscaledDeltaTime,
                         cancellationToken: this.GetCancellationTokenOnDestroy()
                     );
@@ -343,7 +343,7 @@ namespace Core.Audio
                 try
                 {
                     await UniTask.Delay(
-                        System.TimeSpan.FromSeconds(evt.Clip.length),
+                        System.TimeSpan.FromSeconds(evt.Clip.length / Mathf.Abs(source.pitch)),
                         DelayType.UnscaledDeltaTime,
                         cancellationToken: this.GetCancellationTokenOnDestroy()
                     );

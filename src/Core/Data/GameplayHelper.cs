@@ -54,11 +54,11 @@ namespace Core.Data
         public static void CompleteLevel()
         {
             if (Gameplay == null) return;
-            // CurrentLevel always advances, but a flag is set only when the next index fits: with
-            // 10 slots, completing at 9 sets CurrentLevel to 10 and unlocks nothing.
+            // CurrentLevel always advances; level N sits in slot N - 1 (level 1 in slot 0), so with
+            // 10 slots, completing at 10 sets CurrentLevel to 11 and unlocks nothing.
             int nextLevel = Gameplay.CurrentLevel + 1;
-            if (nextLevel < Gameplay.UnlockedLevels.Length)
-                Gameplay.UnlockedLevels[nextLevel] = true;
+            if (nextLevel - 1 < Gameplay.UnlockedLevels.Length)
+                Gameplay.UnlockedLevels[nextLevel - 1] = true;
             Gameplay.CurrentLevel = nextLevel;
             SaveManager.Instance.SaveGameplay();
         }

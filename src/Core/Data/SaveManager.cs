@@ -12,8 +12,8 @@ namespace Core.Data
     public class SaveManager : MonoBehaviour
     {
         /// <summary>
-        /// Save writes both keys, SaveGameplay writes only the gameplay key, and Load reads only
-        /// the game data key.
+        /// Save writes both keys, SaveGameplay writes only the gameplay key, and Load reads both,
+        /// the quick-saved gameplay key over the game data's copy.
         /// </summary>
         private const string GAME_DATA_KEY = "game_data";
         private const string GAMEPLAY_KEY = "gameplay_progress";
@@ -101,6 +101,7 @@ namespace Core.Data
                 {
                     Data = new GameData();
                 }
+                Data.Gameplay = DataManager.Load(GAMEPLAY_KEY, Data.Gameplay) ?? Data.Gameplay;
             }
             catch (Exception e)
             {

@@ -377,7 +377,7 @@ namespace Gameplay.Cards
             _originalParent = transform.parent;
             _originalSiblingIndex = transform.GetSiblingIndex();
             // Once the card is committed to play, combo changes must no longer rewrite its value;
-            // the binding stays dropped even if the play fails and the card returns.
+            // ReturnToHand binds it again if the play fails and the card returns.
             UnbindComboBinding();
 
             EventBus<CardPlayedEvent>.Raise(new CardPlayedEvent(_data, target));
@@ -426,6 +426,8 @@ namespace Gameplay.Cards
 
             transform.SetParent(_originalParent);
             transform.SetSiblingIndex(_originalSiblingIndex);
+            _comboChangedBinding ??= EventBus<ComboChangedEvent>.Bind(OnComboChanged);
+            RefreshDynamicValues();
             
             if (_visualsRoot != null)
             {

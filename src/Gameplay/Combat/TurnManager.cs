@@ -480,9 +480,8 @@ namespace Gameplay.Combat
             }
 
             var multiplier = ComboManager.Instance != null ? ComboManager.Instance.CurrentMultiplier : 1f;
-            // Uses the unrounded value, so the lethal check can differ from the rounded hit, e.g.
-            // 7.5 against 8 HP.
-            var projectedDamage = evt.Card.baseValue * multiplier;
+            // Rounded as the hit is, so 7.5 against 8 HP shows the kill that the hit of 8 makes.
+            var projectedDamage = Mathf.RoundToInt(evt.Card.baseValue * multiplier);
 
             // Scans scene objects rather than Enemies, so it covers enemies that are not
             // registered.

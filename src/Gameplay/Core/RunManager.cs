@@ -25,7 +25,7 @@ namespace Gameplay.Core
         public List<CardData> CurrentDeck { get; private set; } = new();
 
         // Характеристики игрока
-        [Header("Player Stats")]
+        [field: Header("Player Stats")]
         public int MaxHP { get; private set; } = 100;
         public int CurrentHP { get; private set; } = 100;
         
@@ -33,7 +33,7 @@ namespace Gameplay.Core
         public int MaxPlayerHealth => MaxHP;
 
         // Текущий акт
-        [Header("Progress")]
+        [field: Header("Progress")]
         public int CurrentAct { get; private set; } = 1;
 
         // Сколько узлов карты пройдено
