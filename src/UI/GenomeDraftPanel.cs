@@ -32,7 +32,8 @@ namespace UI
 
         /// <summary>
         /// Disabling kills the fade and destroys cards at once, so a pending fade-out callback
-        /// never runs; the gameplay lock it would have released is released here while cards are shown.
+        /// never runs; while cards are shown, the gameplay lock it would have released is
+        /// released here.
         /// </summary>
         private void OnDisable()
         {
