@@ -127,7 +127,7 @@ namespace UI {
                 // The member may be exposed as a property or as a field. Both are looked up once,
                 // and the property is preferred when it is writable.
                 var defaultFontProp = textSettingsType.GetProperty("defaultFontAsset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                var defaultFont = textSettingsType.GetField("defaultFontAsset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                var defaultFontField = textSettingsType.GetField("defaultFontAsset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
                 int assigned = 0;
                 foreach (var panelSettings in panelSettingsAssets) {
@@ -146,8 +146,8 @@ namespace UI {
                     if (fontAsset != null) {
                         if (defaultFontProp != null && defaultFontProp.CanWrite) {
                             defaultFontProp.SetValue(created, fontAsset);
-                        } else if (defaultFont != null) {
-                            defaultFont.SetValue(created, fontAsset);
+                        } else if (defaultFontField != null) {
+                            defaultFontField.SetValue(created, fontAsset);
                         }
                     }
 

@@ -74,9 +74,9 @@ namespace Gameplay.Cards
 
             // Takes the last element; the pile is already shuffled, so this is a random draw and
             // RemoveAt at the end avoids shifting.
-            int randomIndex = _drawPile.Count - 1;
-            CardData card = _drawPile[randomIndex];
-            _drawPile.RemoveAt(randomIndex);
+            int lastIndex = _drawPile.Count - 1;
+            CardData card = _drawPile[lastIndex];
+            _drawPile.RemoveAt(lastIndex);
 
             _hand.Add(card);
 
