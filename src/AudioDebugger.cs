@@ -18,11 +18,10 @@ public class AudioDebugger : MonoBehaviour
         if (kb.sKey.wasPressedThisFrame)
         {
             Debug.Log("Playing SFX");
-            var clip  = TestSFX;
             // Random pitch between 0.8 and 1.2 makes repeated presses audibly different.
             var pitch = Random.Range(0.8f, 1.2f);
             // A null TestSFX is still raised; the listener decides how to handle it.
-            Core.Events.EventBus<PlaySFXEvent>.Raise(new PlaySFXEvent(clip, null, 1f, pitch));
+            Core.Events.EventBus<PlaySFXEvent>.Raise(new PlaySFXEvent(TestSFX, null, 1f, pitch));
         }
 
         // Press 'M' for Music

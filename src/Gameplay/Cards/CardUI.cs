@@ -156,11 +156,9 @@ namespace Gameplay.Cards
 
             if (_descriptionText != null)
             {
-                string rawDesc = GetBaseDescription();
                 // Descriptions carry a "{v}" placeholder that is replaced with the coloured
                 // combo-adjusted value; text without it is left unchanged.
-                string finalDesc = rawDesc.Replace("{v}", coloredValue);
-                _descriptionText.text = finalDesc;
+                _descriptionText.text = GetBaseDescription().Replace("{v}", coloredValue);
             }
         }
 
