@@ -1,4 +1,4 @@
-// Job 9 (audio): AudioManager as the example's AudioDebugger, buttons and HUD drive it, then the crossfade, the pooled
+// Audio: AudioManager as the example's AudioDebugger, buttons and HUD drive it, then the crossfade, the pooled
 // one-shots and the once-only defeat sound it rests on.
 using System.Linq;
 using Core.Audio;

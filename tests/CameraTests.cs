@@ -1,4 +1,4 @@
-// Job 11 (camera): the Game scene's CameraManager panned by keys and the screen edge, zoomed by the wheel and shaken by a
+// Camera: the Game scene's CameraManager panned by keys and the screen edge, zoomed by the wheel and shaken by a
 // CameraShakeEvent, then its map and zoom clamps and when it may move.
 using Core.Camera;
 using Core.Events;

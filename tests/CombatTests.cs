@@ -1,4 +1,4 @@
-// Job 5 (combat): the Game scene's fight as the example plays it, then the rules it rests on. Cards are played
+// Combat: the Game scene's fight as the example plays it, then the rules it rests on. Cards are played
 // as CardUI plays them (a CardPlayedEvent on the EventBus) where a test needs a card the hand may not hold.
 using System.Collections.Generic;
 using System.Linq;

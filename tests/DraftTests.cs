@@ -1,4 +1,4 @@
-// Job 7 (trait draft): the draft panel after a won fight, the choice recorded in the save, and the draft's rules.
+// Trait draft: the draft panel after a won fight, the choice recorded in the save, and the draft's rules.
 using System.Collections.Generic;
 using System.Linq;
 using Core.Data;

@@ -1,4 +1,4 @@
-// Job 6 (hand): the CardUI cards of the Game scene's hand, hovered and clicked as the example's pointer commands do.
+// Hand: the CardUI cards of the Game scene's hand, hovered and clicked as the example's pointer commands do.
 using System.Linq;
 using Core.Events;
 using Example;

@@ -1,4 +1,4 @@
-// Job 14 (HUD and results): the Game scene's GameHUDController, EndGamePanelAnimator, GameResultUI and
+// HUD and results: the Game scene's GameHUDController, EndGamePanelAnimator, GameResultUI and
 // GameSettingsController driven by GameFlowManager's F1/F2 and the buttons, then the lock, restart and pause rules.
 using Core.Events;
 using Gameplay.Core;

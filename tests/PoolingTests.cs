@@ -1,4 +1,4 @@
-// Job 12 (pooling): PoolManager spawning the Game scene's ImpactVFX (VFXImpact shake and particles, AutoDespawn), then
+// Pooling: PoolManager spawning the Game scene's ImpactVFX (VFXImpact shake and particles, AutoDespawn), then
 // how long AutoDespawn waits, an early despawn, and objects the pool did not make.
 using Core.Camera;
 using Core.Pooling;

@@ -1,4 +1,4 @@
-// Job 4 (run state): RunManager as the main menu's Play starts it, then its health, deck and reset rules.
+// Run state: RunManager as the main menu's Play starts it, then its health, deck and reset rules.
 using System.Collections.Generic;
 using System.Linq;
 using Gameplay.Cards;

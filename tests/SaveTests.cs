@@ -1,4 +1,4 @@
-// Job 8 (save and progress): SaveManager and GameplayHelper as the example runs them, a round trip through disk, then
+// Save and progress: SaveManager and GameplayHelper as the example runs them, a round trip through disk, then
 // the clamps, duplicates and error paths the progress rests on.
 using System.IO;
 using Core.Data;

@@ -1,4 +1,4 @@
-// Job 10 (saved volumes and graphics applied at start): the Boot scene's AudioMixerBootstrapper,
+// Saved volumes and graphics applied at start: the Boot scene's AudioMixerBootstrapper,
 // GlobalAudioInitializer, AudioPersistenceFixer and GraphicsPersistenceFixer over values saved in PlayerPrefs.
 using Example;
 using UnityEngine;
